@@ -101,7 +101,7 @@ namespace NekoZip
             quietExit = args.Contains("--quiet"); if (quietExit) open.Checked = false;
             // Substring(11) strips the "--password=" prefix, which is 11 characters long.
             var pwArg = args.FirstOrDefault(a => a.StartsWith("--password=")); if (pwArg != null) pw.Text = pwArg.Substring(11);
-            var files = args.Where(a => !a.StartsWith("--")).ToArray();
+            var files = args.Where(a => !a.StartsWith("--")).Select(Path.GetFullPath).ToArray();
             if (files.Length > 0)
             {
                 // Files passed on the command line switch to tray-only mode unless --quiet was
@@ -148,7 +148,7 @@ namespace NekoZip
             t.Start();
         }
 
-        void Say(string t) { if (InvokeRequired) BeginInvoke(new Action(delegate
+        void Say(string t) { if (InvokeRequired) Invoke(new Action(delegate
         { status.Text = t; })); else status.Text = t; }
         /// <summary>
         /// Always posted with BeginInvoke, so it must not be called before the window handle
@@ -291,15 +291,15 @@ namespace NekoZip
                 if (Directory.Exists(p))
                 {
                     // Entry names are made relative to the dropped folder's parent, so the folder
-                    // itself becomes the top level in the ZIP. The trailing backslash is trimmed
+                    // itself becomes the top level in the ZIP. The trailing separator is trimmed
                     // first so GetDirectoryName returns the real parent.
-                    string parent = Path.GetDirectoryName(p.TrimEnd('\\')) ?? p;
-                    files.Add(new KeyValuePair<string, string>(Path.GetFileName(p.TrimEnd('\\')) + "/", null));
+                    string parent = Path.GetDirectoryName(p.TrimEnd(Path.DirectorySeparatorChar)) ?? p;
+                    files.Add(new KeyValuePair<string, string>(Path.GetFileName(p.TrimEnd(Path.DirectorySeparatorChar)) + "/", null));
                     foreach (string d in Directory.EnumerateFileSystemEntries(p, "*", SearchOption.AllDirectories))
                     {
                         // The +1 skips the separator after the parent path. Directories get a
                         // trailing "/" and a null source, marking them as folder entries.
-                        string rel = d.Substring(parent.TrimEnd('\\').Length + 1).Replace('\\', '/');
+                        string rel = d.Substring(parent.TrimEnd(Path.DirectorySeparatorChar).Length + 1).Replace('\\', '/');
                         if (skip && Zip.IsJunk(rel)) continue;
                         files.Add(new KeyValuePair<string, string>(Directory.Exists(d) ? rel + "/" : rel, Directory.Exists(d) ? null : d));
                     }
@@ -308,7 +308,7 @@ namespace NekoZip
             }
             // Thrown when every dropped item was filtered out as junk or no longer exists.
             if (files.Count == 0) throw new InvalidOperationException("圧縮する物がありません");
-            string baseP = paths[0].TrimEnd('\\');
+            string baseP = paths[0].TrimEnd(Path.DirectorySeparatorChar);
             string parent2 = Path.GetFileName(Path.GetDirectoryName(baseP)); // 親のフォルダ名 → ZIP の名前
             if (string.IsNullOrEmpty(parent2)) parent2 = "まとめ"; // ドライブ直下を まとめる ときは ドライブ名が取れないので
             // One item is named after itself; several are named after their shared parent folder

@@ -60,14 +60,14 @@ namespace NekoZip
         // パスを安全な組み合わせだけにする（..や絶対パスはここで止める）
         public static string SafePath(string dest, string name)
         {
-            var n = name.Replace('/', '\\').TrimStart('\\');
+            var n = name.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar).TrimStart(Path.DirectorySeparatorChar);
             if (n.Length == 0 || n.Contains(':') || n.IndexOfAny(Path.GetInvalidPathChars()) >= 0) return null;
-            var baseDir = Path.GetFullPath(dest).TrimEnd('\\') + "\\";
+            var baseDir = Path.GetFullPath(dest).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string p;
             try { p = Path.GetFullPath(Path.Combine(baseDir, n)); }
             catch (Exception) { return null; }
             if (!p.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)
-                && p + "\\" != baseDir) return null;
+                && p + Path.DirectorySeparatorChar != baseDir) return null;
             return p;
         }
 
