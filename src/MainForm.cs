@@ -260,12 +260,13 @@ namespace NekoZip
                     for (;;) // パスワードが 違えば たずね直す
                     {
                         try { using (FileStream o = File.Create(dest)) Zip.Extract(f, e, o, pass); break; }
-                        catch (UnauthorizedAccessException ex)
+                        catch (UnauthorizedAccessException ex) when (ex.Message == "パスワードが必要です" || ex.Message == "パスワードが違います")
                         {
                             File.Delete(dest);
-                            // The message text is compared as a string to tell a wrong password
-                            // from a missing one, so it must match exactly what Zip.Extract
-                            // throws.
+                            // Only Zip.Extract's two password errors come here (File.Create's own
+                            // access error goes up to the caller). The message text is compared as a
+                            // string to tell a wrong password from a missing one, so it must match
+                            // exactly what Zip.Extract throws.
                             string p = (string)Invoke(new Func<string>(delegate { return Ask(ex.Message == "パスワードが違います" ? "パスワードが違います。もう一度入れてください" : "この ZIP はパスワード付きです。パスワードを入れてください"); }));
                             if (p == null) { Say("やめました"); return null; }
                             pass = p;
@@ -314,11 +315,12 @@ namespace NekoZip
             // One item is named after itself; several are named after their shared parent folder
             // and placed in it.
             string stem = paths.Length == 1 ? baseP : Path.Combine(Path.GetDirectoryName(baseP), parent2);
-            string zip = Zip.FreeName(Path.ChangeExtension(stem, null) + ".zip");
+            string zip = Zip.FreeName(stem + ".zip");
             // A single file drops its own extension, so a.txt becomes a.zip instead of keeping
             // a.txt before .zip.
             if (paths.Length == 1 && File.Exists(baseP)) zip = Zip.FreeName(Path.Combine(Path.GetDirectoryName(baseP), Path.GetFileNameWithoutExtension(baseP) + ".zip"));
-            using (FileStream f = File.Create(zip)) Zip.Create(f, files, password, oldNames, delegate(int a, int b) { Prog(a, b); Say("圧縮中 " + a + " / " + b); });
+            try { using (FileStream f = File.Create(zip)) Zip.Create(f, files, password, oldNames, delegate(int a, int b) { Prog(a, b); Say("圧縮中 " + a + " / " + b); }); }
+            catch (Exception) { File.Delete(zip); throw; } // 途中まで書いた ZIP は残さない
             Say("✔ " + files.Count(delegate(KeyValuePair<string, string> f) { return f.Value != null; }) + "個を圧縮しました → " + zip + (password != null ? "（パスワード付き）" : ""));
             return zip;
         }

@@ -191,76 +191,81 @@ namespace NekoZip
             var cw = new BinaryWriter(central);
             var w = new BinaryWriter(outp);
             int n = 0;
+            if (files.Count >= 0xFFFF) throw new NotSupportedException("入れる物が " + files.Count + " 個あります（65535 個からは まだ対応していません）");
             var rng = RandomNumberGenerator.Create();
             foreach (var f in files)
             {
                 bool isDir = f.Value == null;
-                var name = f.Key.Replace('\\', '/') + (isDir && !f.Key.EndsWith("/") ? "/" : "");
+                var name = f.Key.Replace('\\', '/') + (isDir && !f.Key.EndsWith("/") && !f.Key.EndsWith("\\") ? "/" : "");
                 var nb = sjisNames ? Sjis.GetBytes(name) : Encoding.UTF8.GetBytes(name);
                 bool nonAscii = !sjisNames && nb.Any(x => x >= 0x80);
                 ushort flags = (ushort)((nonAscii ? 0x800 : 0) | (password != null && !isDir ? 1 : 0));
                 uint dosTime = ToDos(isDir ? DateTime.Now : File.GetLastWriteTime(f.Value));
                 uint crc = 0xffffffff; long usize = 0; ushort method = 0; long csize = 0;
                 string tmp = null;
-                if (!isDir)
+                try
                 {
-                    tmp = Path.GetTempFileName();
-                    using (var src = File.OpenRead(f.Value))
-                    using (var comp = new FileStream(tmp, FileMode.Create))
-                    using (var def = new DeflateStream(comp, CompressionLevel.Optimal, true))
+                    if (!isDir)
                     {
-                        var buf = new byte[81920]; int m;
-                        while ((m = src.Read(buf, 0, buf.Length)) > 0)
-                        { for (int i = 0; i < m; i++) crc = Crc(crc, buf[i]); def.Write(buf, 0, m); usize += m; }
-                    }
-                    csize = new FileInfo(tmp).Length;
-                    method = 8;
-                    if (csize >= usize) { method = 0; csize = usize; } // 圧縮すると大きくなるなら、そのまま入れる
-                }
-                crc ^= 0xffffffff; if (isDir) crc = 0;
-                long offset = outp.Position;
-                long hdr = (flags & 1) != 0 ? 12 : 0;
-                if (usize > 0xFFFFFFFF) throw new NotSupportedException(f.Key + " が 4GB を超えています（まだ対応していません）");
-                w.Write((uint)0x04034b50);
-                w.Write((ushort)20); w.Write(flags); w.Write(method); w.Write(dosTime);
-                w.Write(crc); w.Write((uint)(csize + hdr)); w.Write((uint)usize);
-                w.Write((ushort)nb.Length); w.Write((ushort)0);
-                w.Write(nb);
-                if (!isDir)
-                {
-                    ZipCrypto z = null;
-                    if ((flags & 1) != 0)
-                    {
-                        z = new ZipCrypto(password);
-                        var hdr12 = new byte[12];
-                        rng.GetBytes(hdr12);
-                        hdr12[11] = (byte)(crc >> 24);
-                        z.Encrypt(hdr12, 12); w.Write(hdr12);
-                    }
-                    using (var src = method == 8 ? File.OpenRead(tmp) : File.OpenRead(f.Value))
-                    {
-                        var buf = new byte[81920]; int m;
-                        while ((m = src.Read(buf, 0, buf.Length)) > 0)
+                        tmp = Path.GetTempFileName();
+                        using (var src = File.OpenRead(f.Value))
+                        using (var comp = new FileStream(tmp, FileMode.Create))
+                        using (var def = new DeflateStream(comp, CompressionLevel.Optimal, true))
                         {
-                            if (z != null) z.Encrypt(buf, m);
-                            w.Write(buf, 0, m);
+                            var buf = new byte[81920]; int m;
+                            while ((m = src.Read(buf, 0, buf.Length)) > 0)
+                            { for (int i = 0; i < m; i++) crc = Crc(crc, buf[i]); def.Write(buf, 0, m); usize += m; }
+                        }
+                        csize = new FileInfo(tmp).Length;
+                        method = 8;
+                        if (csize >= usize) { method = 0; csize = usize; } // 圧縮すると大きくなるなら、そのまま入れる
+                    }
+                    crc ^= 0xffffffff; if (isDir) crc = 0;
+                    long offset = outp.Position;
+                    long hdr = (flags & 1) != 0 ? 12 : 0;
+                    if (usize > 0xFFFFFFFF) throw new NotSupportedException(f.Key + " が 4GB を超えています（まだ対応していません）");
+                    w.Write((uint)0x04034b50);
+                    w.Write((ushort)20); w.Write(flags); w.Write(method); w.Write(dosTime);
+                    w.Write(crc); w.Write((uint)(csize + hdr)); w.Write((uint)usize);
+                    w.Write((ushort)nb.Length); w.Write((ushort)0);
+                    w.Write(nb);
+                    if (!isDir)
+                    {
+                        ZipCrypto z = null;
+                        if ((flags & 1) != 0)
+                        {
+                            z = new ZipCrypto(password);
+                            var hdr12 = new byte[12];
+                            rng.GetBytes(hdr12);
+                            hdr12[11] = (byte)(crc >> 24);
+                            z.Encrypt(hdr12, 12); w.Write(hdr12);
+                        }
+                        using (var src = method == 8 ? File.OpenRead(tmp) : File.OpenRead(f.Value))
+                        {
+                            var buf = new byte[81920]; int m;
+                            while ((m = src.Read(buf, 0, buf.Length)) > 0)
+                            {
+                                if (z != null) z.Encrypt(buf, m);
+                                w.Write(buf, 0, m);
+                            }
                         }
                     }
-                    File.Delete(tmp);
+                    // 目次のほう
+                    cw.Write((uint)0x02014b50);
+                    cw.Write((ushort)20); cw.Write((ushort)20); cw.Write(flags); cw.Write(method); cw.Write(dosTime);
+                    cw.Write(crc); cw.Write((uint)(csize + hdr)); cw.Write((uint)usize);
+                    cw.Write((ushort)nb.Length); cw.Write((ushort)0); cw.Write((ushort)0); cw.Write((ushort)0); cw.Write((ushort)0);
+                    cw.Write(isDir ? (uint)0x10 : 0x20u);  // 外部属性: フォルダ／ファイルの印
+                    cw.Write((uint)offset);
+                    cw.Write(nb);
+                    n++;
+                    if (progress != null) progress(n, files.Count);
                 }
-                // 目次のほう
-                cw.Write((uint)0x02014b50);
-                cw.Write((ushort)20); cw.Write((ushort)20); cw.Write(flags); cw.Write(method); cw.Write(dosTime);
-                cw.Write(crc); cw.Write((uint)(csize + hdr)); cw.Write((uint)usize);
-                cw.Write((ushort)nb.Length); cw.Write((ushort)0); cw.Write((ushort)0); cw.Write((ushort)0); cw.Write((ushort)0);
-                cw.Write(isDir ? (uint)0x10 : 0x20u);  // 外部属性: フォルダ／ファイルの印
-                cw.Write((uint)offset);
-                cw.Write(nb);
-                n++;
-                if (progress != null) progress(n, files.Count);
+                finally { if (tmp != null) File.Delete(tmp); } // 途中で止まっても 一時ファイルは消す
             }
             // 目次を書く
             long cdOffset = outp.Position;
+            if (cdOffset >= 0xFFFFFFFF) throw new NotSupportedException("ZIP が 4GB を超えます（まだ対応していません）");
             central.Position = 0;
             central.CopyTo(outp);
             w.Write((uint)0x06054b50);

@@ -61,6 +61,9 @@ namespace NekoZip.Tests
             var line = Run("--quiet", "dir" + Path.DirectorySeparatorChar);
             Assert.StartsWith("✔", line);
             Assert.Equal(new[] { "dir/", "dir/a.txt", "dir/sub/", "dir/sub/b.txt" }, Names(Path.Combine(dir, "dir.zip")));
+            Put("v1.2/c.txt", "c"); // a dot in the folder's name stays in the ZIP's name
+            Run("--quiet", "v1.2");
+            Assert.Equal(new[] { "v1.2/", "v1.2/c.txt" }, Names(Path.Combine(dir, "v1.2.zip")));
         }
 
         [Fact]
