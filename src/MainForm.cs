@@ -56,24 +56,24 @@ namespace NekoZip
             StartPosition = FormStartPosition.CenterScreen;
             try { Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath); } catch (Exception) { }
 
-            var bar2 = new FlowLayoutPanel() { Dock = DockStyle.Top, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Padding = new Padding(8, 8, 8, 2), BackColor = Amber };
-            var a1 = Btn("🗜 ZIP を選んで解凍");
-            a1.Click += delegate(object s, EventArgs e)
+            var toolbar = new FlowLayoutPanel() { Dock = DockStyle.Top, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Padding = new Padding(8, 8, 8, 2), BackColor = Amber };
+            var pickZip = Btn("🗜 ZIP を選んで解凍");
+            pickZip.Click += delegate(object s, EventArgs e)
             {
                 using (var d = new OpenFileDialog() { Filter = "ZIP|*.zip|すべて|*.*" })
                     if (d.ShowDialog(this) == DialogResult.OK) Run(new[] { d.FileName });
             };
-            var a2 = Btn("📦 ファイルを選んで圧縮");
-            a2.Click += delegate(object s, EventArgs e)
+            var pickFiles = Btn("📦 ファイルを選んで圧縮");
+            pickFiles.Click += delegate(object s, EventArgs e)
             {
                 using (var d = new OpenFileDialog() { Multiselect = true })
                     if (d.ShowDialog(this) == DialogResult.OK) Run(d.FileNames);
             };
-            var a3 = Btn("デスクトップにアイコン");
-            a3.Click += delegate(object s, EventArgs e) { AddShortcut(Environment.SpecialFolder.DesktopDirectory, "ネコZIP.lnk", "✔ デスクトップに「ネコZIP」を置きました。ZIP を落とすと 解凍、ファイルを落とすと 圧縮します"); };
-            var a4 = Btn("右クリックの「送る」に追加");
-            a4.Click += delegate(object s, EventArgs e) { AddSendTo(); };
-            bar2.Controls.AddRange(new Control[] { a1, a2, a3, a4 });
+            var desktop = Btn("デスクトップにアイコン");
+            desktop.Click += delegate(object s, EventArgs e) { AddShortcut(Environment.SpecialFolder.DesktopDirectory, "ネコZIP.lnk", "✔ デスクトップに「ネコZIP」を置きました。ZIP を落とすと 解凍、ファイルを落とすと 圧縮します"); };
+            var sendTo = Btn("右クリックの「送る」に追加");
+            sendTo.Click += delegate(object s, EventArgs e) { AddSendTo(); };
+            toolbar.Controls.AddRange(new Control[] { pickZip, pickFiles, desktop, sendTo });
 
             var opts = new FlowLayoutPanel() { Dock = DockStyle.Bottom, Height = 92, Padding = new Padding(8, 4, 8, 0), FlowDirection = FlowDirection.LeftToRight };
             opts.Controls.Add(new Label() { Text = "パスワード（付けて圧縮・開くとき）", AutoSize = true, Padding = new Padding(0, 4, 0, 0) });
@@ -90,7 +90,7 @@ namespace NekoZip
             inner.Controls.Add(drop);
             var holder = new Panel() { Dock = DockStyle.Fill, Padding = new Padding(14) };
             holder.Controls.Add(inner);
-            Controls.Add(holder); Controls.Add(opts); Controls.Add(bar2); Controls.Add(status); Controls.Add(bar);
+            Controls.Add(holder); Controls.Add(opts); Controls.Add(toolbar); Controls.Add(status); Controls.Add(bar);
 
             drop.DragEnter += delegate(object s, DragEventArgs e)
             { e.Effect = (e.Data.GetDataPresent(DataFormats.FileDrop) && !busy) ? DragDropEffects.Copy : DragDropEffects.None; };
@@ -216,11 +216,11 @@ namespace NekoZip
             using (FileStream f = File.OpenRead(zip))
             {
                 List<Entry> all = Zip.List(f);
-                var all2 = all.Where(delegate(Entry e) { return !skip || !Zip.IsJunk(e.Name); }).ToList(); // ゴミを抜いた 本当の中身
-                int dropped = all.Count - all2.Count;
+                var kept = all.Where(delegate(Entry e) { return !skip || !Zip.IsJunk(e.Name); }).ToList(); // ゴミを抜いた 本当の中身
+                int dropped = all.Count - kept.Count;
                 // 展開後の大きさと 圧縮率（展開サイズ ÷ 圧縮サイズ）で 危ない ZIP を見分ける
-                long total = all2.Sum(delegate(Entry e) { return (long)e.USize; }),
-                     packed = Math.Max(1, all2.Sum(delegate(Entry e) { return (long)e.CSize; }));
+                long total = kept.Sum(delegate(Entry e) { return (long)e.USize; }),
+                     packed = Math.Max(1, kept.Sum(delegate(Entry e) { return (long)e.CSize; }));
                 // Warns when the uncompressed total passes 20 GiB, or passes 1 GiB while expanding
                 // more than 200 times its packed size. Example: 2 GiB from 5 MiB packed is about
                 // 409x, so it asks; 2 GiB from 50 MiB is about 41x, so it does not.
@@ -233,7 +233,7 @@ namespace NekoZip
                         "（ZIP の " + (total / packed) + " 倍）。危ない ZIP（ZIP 爆弾）かもしれません。続けますか？", "ネコZIP", MessageBoxButtons.YesNo, MessageBoxIcon.Warning); }));
                     if (ok != DialogResult.Yes) { Say("やめました"); return null; }
                 }
-                string parent = Path.GetDirectoryName(zip), root = Zip.SingleRoot(all2.Select(delegate(Entry e) { return e.Name; }));
+                string parent = Path.GetDirectoryName(zip), root = Zip.SingleRoot(kept.Select(delegate(Entry e) { return e.Name; }));
                 string outDir, rootAlt = null;
                 // With one shared top folder the ZIP is unpacked beside itself; otherwise into a
                 // new folder named after the ZIP, with FreeName avoiding an existing one.
@@ -241,7 +241,7 @@ namespace NekoZip
                 else outDir = Zip.FreeName(Path.Combine(parent, Path.GetFileNameWithoutExtension(zip)));
 
                 int k = 0, bad = 0; string pass = password;
-                foreach (Entry e in all2)
+                foreach (Entry e in kept)
                 {
                     // When the single top folder already exists next to the ZIP, its leading name
                     // is swapped for the free alternative. Backslashes are normalised first so the
@@ -273,8 +273,8 @@ namespace NekoZip
                         }
                     }
                     try { File.SetLastWriteTime(dest, Zip.FromDos(e.DosTime)); } catch (Exception) { }
-                    Prog(++k, all2.Count(delegate(Entry x) { return !x.IsDir; }));
-                    Say("解凍中 " + k + " / " + all2.Count(delegate(Entry x) { return !x.IsDir; }) + "  " + Path.GetFileName(dest));
+                    Prog(++k, kept.Count(delegate(Entry x) { return !x.IsDir; }));
+                    Say("解凍中 " + k + " / " + kept.Count(delegate(Entry x) { return !x.IsDir; }) + "  " + Path.GetFileName(dest));
                 }
                 string res = root != null ? Path.Combine(outDir, rootAlt ?? root) : outDir;
                 Say("✔ " + k + "個を解凍しました → " + res +
@@ -310,11 +310,11 @@ namespace NekoZip
             // Thrown when every dropped item was filtered out as junk or no longer exists.
             if (files.Count == 0) throw new InvalidOperationException("圧縮する物がありません");
             string baseP = paths[0].TrimEnd(Path.DirectorySeparatorChar);
-            string parent2 = Path.GetFileName(Path.GetDirectoryName(baseP)); // 親のフォルダ名 → ZIP の名前
-            if (string.IsNullOrEmpty(parent2)) parent2 = "まとめ"; // ドライブ直下を まとめる ときは ドライブ名が取れないので
+            string parentName = Path.GetFileName(Path.GetDirectoryName(baseP)); // 親のフォルダ名 → ZIP の名前
+            if (string.IsNullOrEmpty(parentName)) parentName = "まとめ"; // ドライブ直下を まとめる ときは ドライブ名が取れないので
             // One item is named after itself; several are named after their shared parent folder
             // and placed in it.
-            string stem = paths.Length == 1 ? baseP : Path.Combine(Path.GetDirectoryName(baseP), parent2);
+            string stem = paths.Length == 1 ? baseP : Path.Combine(Path.GetDirectoryName(baseP), parentName);
             string zip = Zip.FreeName(stem + ".zip");
             // A single file drops its own extension, so a.txt becomes a.zip instead of keeping
             // a.txt before .zip.
