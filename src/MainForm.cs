@@ -197,7 +197,7 @@ namespace NekoZip
         /// <summary>複数の ZIP を 1 つずつ それぞれのフォルダへ 解凍する。</summary>
         string UnzipAll(string[] zips, string password, bool skip)
         {
-            int ok = 0; var failed = new System.Collections.Generic.List<string>(); string lastDir = null;
+            int ok = 0; var failed = new List<string>(); string lastDir = null;
             for (int i = 0; i < zips.Length; i++)
             {
                 int n = i + 1;
@@ -219,8 +219,8 @@ namespace NekoZip
                 var kept = all.Where(delegate(Entry e) { return !skip || !Zip.IsJunk(e.Name); }).ToList(); // ゴミを抜いた 本当の中身
                 int dropped = all.Count - kept.Count;
                 // 展開後の大きさと 圧縮率（展開サイズ ÷ 圧縮サイズ）で 危ない ZIP を見分ける
-                long total = kept.Sum(delegate(Entry e) { return (long)e.USize; }),
-                     packed = Math.Max(1, kept.Sum(delegate(Entry e) { return (long)e.CSize; }));
+                long total = kept.Sum(delegate(Entry e) { return e.USize; }),
+                     packed = Math.Max(1, kept.Sum(delegate(Entry e) { return e.CSize; }));
                 // Warns when the uncompressed total passes 20 GiB, or passes 1 GiB while expanding
                 // more than 200 times its packed size. Example: 2 GiB from 5 MiB packed is about
                 // 409x, so it asks; 2 GiB from 50 MiB is about 41x, so it does not.
