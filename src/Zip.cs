@@ -20,7 +20,7 @@ namespace NekoZip
 
     public static class Zip
     {
-        static readonly uint[] T = MakeTable();
+        static readonly uint[] CrcTable = MakeTable();
         public static Encoding Sjis = Encoding.GetEncoding(932);
         static readonly Encoding StrictUtf8 = new UTF8Encoding(false, true);
         static uint[] MakeTable()
@@ -34,7 +34,7 @@ namespace NekoZip
             }
             return t;
         }
-        public static uint Crc(uint crc, byte b) { return T[(crc ^ b) & 0xff] ^ (crc >> 8); }
+        public static uint Crc(uint crc, byte b) { return CrcTable[(crc ^ b) & 0xff] ^ (crc >> 8); }
 
         // 名前を読む。UTF-8（目印あり）→UTF-8→Shift_JIS の順で
         public static string DecodeName(byte[] b, int flags)
